@@ -33,6 +33,7 @@ using Topos.SwissMine.Layout;
 using Topos.TPDBConnection;
 using Topos.ToposExceptions;
 using Topos.DatabaseTypes;
+using DatabaseTypes = Topos.DatabaseTypes;
 using Topos.TPDataTier;
 
 using Sherpa;

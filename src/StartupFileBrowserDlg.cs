@@ -76,9 +76,12 @@ namespace TSpecDOS.Data
 			if (Directory.Exists(mDataDir))
 			{
 				DirectoryInfo di = new DirectoryInfo(mDataDir);
-				foreach(FileInfo fi in di.GetFiles("*.dbf"))
+				foreach(FileInfo fi in di.GetFiles())
 				{
-					AddFileToList(fi);
+					// The extension is matched ignoring case, as on Windows, so the instrument's
+					// upper-case .DBF files are listed where file names are case-sensitive.
+					if (fi.Extension.ToLower() == ".dbf")
+						AddFileToList(fi);
 				}
 
 				// Resets the sort order and then simulates a click on column 0, so a fresh list is
