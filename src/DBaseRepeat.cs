@@ -48,8 +48,10 @@ namespace TSpecDOS.Data
                 // Values of 100 or more are appended without padding.
                 if (browserParam.NumEle < 10)
                     selectCmd.Parameters.Add("@EndRepLink", OleDbType.VarWChar, 17).Value = browserParam.ElemLink + "00" + browserParam.NumEle;
-                else
+                else if (browserParam.NumEle < 100)
                     selectCmd.Parameters.Add("@EndRepLink", OleDbType.VarWChar, 17).Value = browserParam.ElemLink + "0" + browserParam.NumEle;
+                else
+                    selectCmd.Parameters.Add("@EndRepLink", OleDbType.VarWChar, 17).Value = browserParam.ElemLink + browserParam.NumEle;
                 try
                 {
                     LoadDataSet(dataSet, selectCmd);

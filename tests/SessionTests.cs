@@ -156,6 +156,17 @@ namespace TSpecDOS.Data.Tests
 		}
 
 		[Fact]
+		public void Acquire_ReadsTheRepeatsOfEveryOneOfMoreThanAHundredElements()
+		{
+			BSTier bsTier = Host.Establish("LAB3");
+			Query(bsTier).SampleIDs.Add("20261104080000");
+			DataSet dataSet = bsTier.Acquire(AcquisitionType.ACQUIRE);
+			Assert.Equal(120, dataSet.Tables["ElementLines"].Rows.Count);
+			Assert.Equal(120 * 2, dataSet.Tables["Repeats"].Rows.Count);
+			Assert.Equal(120, dataSet.Tables["Repeats"].DefaultView.ToTable(true, "ElemID").Rows.Count);
+		}
+
+		[Fact]
 		public void Query_SavedAndReloadedKeepsTheChoicesAndResetsRelativeDates()
 		{
 			BSTier bsTier = Host.Establish("LAB1");
