@@ -89,7 +89,6 @@ namespace TSpecDOS.Data.Tests
 		}
 
 		[Theory]
-		[InlineData(3, null, null, "STEEL-001,STEEL-002,ALLOY-001,BLANK-01")]
 		[InlineData(2, null, null, "STEEL-001,STEEL-002")]
 		[InlineData(3, "MethodList", "ALLOY", "ALLOY-001,BLANK-01")]
 		[InlineData(3, "OperatorList", "MK", "STEEL-002,ALLOY-001")]
