@@ -538,6 +538,7 @@ namespace TSpecDOS.Data
 			try 
 			{
 				BinaryFormatter bf		= new BinaryFormatter();
+				bf.Binder				= new QueryParamsBinder();
 				queryParams				= (SampleBrowserParam) bf.Deserialize(stream);
      
 				if (queryParams != null)
@@ -783,6 +784,22 @@ namespace TSpecDOS.Data
 		public override object GetDepSessionObject()
 		{
 			return mISetupParams;
+		}
+
+		/// <summary>
+		/// Lets a stream of Query parameters hold only the types they are saved with, so no other
+		/// type is built before the cast.
+		/// </summary>
+		private class QueryParamsBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				if (typeName == typeof(SampleBrowserParam).FullName)
+					return typeof(SampleBrowserParam);
+				if (typeName == typeof(System.Collections.ArrayList).FullName)
+					return typeof(System.Collections.ArrayList);
+				throw (new SerializationException("Unexpected type in the Query Parameters: " + typeName));
+			}
 		}
 	}
 }

@@ -151,9 +151,9 @@ namespace TSpecDOS.Data
             // ELEMLINK is compared as text, so both bounds are built as 14-character
             // yyyyMMddHHmmss strings, with the seconds always set to "00".
             String startDate;
-            // Example: a StartDate of 2024-03-05 10:00 gives "20240305100200". The shift is 2
-            // minutes here but 3 minutes on the end bound.
-            startDate = browserParam.StartDate.AddMinutes(2.0).ToString("yyyyMMddHHmm") + "00";
+            // Example: a StartDate of 2024-03-05 10:00 gives "20240305100000"; the end bound is
+            // moved 3 minutes later.
+            startDate = browserParam.StartDate.ToString("yyyyMMddHHmm") + "00";
             String endDate;
             endDate = browserParam.EndDate.AddMinutes(3).ToString("yyyyMMddHHmm") + "00";
             // These three must be added before the filter values, because their placeholders come

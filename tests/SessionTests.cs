@@ -3,6 +3,8 @@ using System.Collections;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Sherpa.SherpaBSTier;
 using Topos.DatabaseTypes;
@@ -98,7 +100,7 @@ namespace TSpecDOS.Data.Tests
 		{
 			BSTier bsTier = Host.Establish("LAB1");
 			SampleBrowserParam query = Query(bsTier);
-			query.StartDate = new DateTime(2026, 11, 2);
+			query.StartDate = new DateTime(2026, 11, 2, 9, 30, 0);
 			query.EndDate = new DateTime(2026, 11, lastDay, 23, 0, 0);
 			if (list != null)
 				typeof(SampleBrowserParam).GetProperty(list).SetValue(query, new ArrayList(values.Split(',')));
@@ -197,6 +199,24 @@ namespace TSpecDOS.Data.Tests
 			Assert.Equal("LAB1", reloaded.ElemDBName);
 
 			Assert.Throws<BSTierException>(() => Host.Establish(null, new MemoryStream(new byte[] { 1, 2, 3 })));
+
+			stream = new MemoryStream();
+			new BinaryFormatter().Serialize(stream, new NotAQuery());
+			stream.Position = 0;
+			Assert.Throws<BSTierException>(() => Host.Establish(null, stream));
+			Assert.False(NotAQuery.Built);
+		}
+
+		[Serializable]
+		private class NotAQuery
+		{
+			public static bool Built;
+
+			[OnDeserialized]
+			private void Deserialized(StreamingContext context)
+			{
+				Built = true;
+			}
 		}
 
 		[Fact]
