@@ -458,6 +458,7 @@ namespace TSpecDOS.Data
 			fileDlg.Initialize(dbAccess.Path, dbAccess.Filename, "*.dbf", true);
 
 			DialogResult dlgResult = fileDlg.ShowDialog();
+			fileDlg.Dispose();
 			if (dlgResult == DialogResult.OK)
 			{
 				dbAccess.FilenameUser = fileDlg.DataFile;

@@ -427,10 +427,8 @@ namespace TSpecDOS.Data
 					}
 					break;
                 case 2:
-                    // Sizes are parsed with ToInt32, so a file of 2 GB or more throws an
-                    // OverflowException during the sort.
-                    long xSize = Convert.ToInt32(((ListViewItem)x).SubItems[mColumn].Text);
-                    long ySize = Convert.ToInt32(((ListViewItem)y).SubItems[mColumn].Text);
+                    long xSize = Convert.ToInt64(((ListViewItem)x).SubItems[mColumn].Text);
+                    long ySize = Convert.ToInt64(((ListViewItem)y).SubItems[mColumn].Text);
                     if (mAscending)
                     {
                         compareResult = xSize.CompareTo(ySize);
