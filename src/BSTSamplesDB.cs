@@ -94,8 +94,8 @@ namespace TSpecDOS.Data
 		//
 		private void InitSampleTable(DataTable splTbl, int startRow)
 		{
-			int sampIDCol = splTbl.Columns.IndexOf("Date");
-			int sampLinkCol = splTbl.Columns.IndexOf("Time");
+			int dateCol = splTbl.Columns.IndexOf("Date");
+			int timeCol = splTbl.Columns.IndexOf("Time");
 			int acqDateCol = splTbl.Columns.IndexOf("AcquireDate");
 			int typeCol	= splTbl.Columns.IndexOf("SampleType");
 			string timeDate;
@@ -108,7 +108,7 @@ namespace TSpecDOS.Data
 				
 				//	Pre-convert DateTime information into single column
 				//
-				timeDate = row[sampIDCol] + " " + row[sampLinkCol];
+				timeDate = row[dateCol] + " " + row[timeCol];
 				dateTime = System.Convert.ToDateTime(timeDate);
 				row[acqDateCol] = dateTime;
 
@@ -180,74 +180,74 @@ namespace TSpecDOS.Data
 		//
 		private DataTable CreateSampleTable(DataSet ds)
 		{
-			DataColumn visionCol;
+			DataColumn newColumn;
 			DataTable splTbl = ds.Tables["Samples"];
 
 			if (splTbl == null)
 			{
 				splTbl = ds.Tables.Add("Samples");
 
-				visionCol = new DataColumn("SmplID", System.Type.GetType("System.Int32"));
-				visionCol.AutoIncrement = true;     // turn on AutoIncrement
-				visionCol.AutoIncrementStep = 1;    // increment counter by 1
-				visionCol.AutoIncrementSeed = 1;    // start counter at 1
-				splTbl.Columns.Add(visionCol);
+				newColumn = new DataColumn("SmplID", System.Type.GetType("System.Int32"));
+				newColumn.AutoIncrement = true;     // turn on AutoIncrement
+				newColumn.AutoIncrementStep = 1;    // increment counter by 1
+				newColumn.AutoIncrementSeed = 1;    // start counter at 1
+				splTbl.Columns.Add(newColumn);
 
-				visionCol = new DataColumn("SampleName", System.Type.GetType("System.String"));       splTbl.Columns.Add(visionCol);
-				visionCol = new DataColumn("AcquireDate", System.Type.GetType("System.DateTime"));    splTbl.Columns.Add(visionCol);
+				newColumn = new DataColumn("SampleName", System.Type.GetType("System.String"));       splTbl.Columns.Add(newColumn);
+				newColumn = new DataColumn("AcquireDate", System.Type.GetType("System.DateTime"));    splTbl.Columns.Add(newColumn);
 			}
 
 			return splTbl;
 		}
 		private DataTable CreateElemTable(DataSet ds)
 		{
-			DataColumn visionCol;
+			DataColumn newColumn;
 			DataTable eleTbl = ds.Tables["ElementLines"];
 
 			if (eleTbl == null)
 			{
 				eleTbl = ds.Tables.Add("ElementLines");
 
-				visionCol = new DataColumn("ElemID", System.Type.GetType("System.Int32"));
-				visionCol.AutoIncrement = true;     // turn on AutoIncrement
-				visionCol.AutoIncrementStep = 1;    // increment counter by 1
-				visionCol.AutoIncrementSeed = 1;    // start counter at 1
-				eleTbl.Columns.Add(visionCol);
+				newColumn = new DataColumn("ElemID", System.Type.GetType("System.Int32"));
+				newColumn.AutoIncrement = true;     // turn on AutoIncrement
+				newColumn.AutoIncrementStep = 1;    // increment counter by 1
+				newColumn.AutoIncrementSeed = 1;    // start counter at 1
+				eleTbl.Columns.Add(newColumn);
 			}
 
 			return eleTbl;
 		}
 		private DataTable CreateRepeatTable(DataSet ds)
 		{
-			DataColumn visionCol;
+			DataColumn newColumn;
 			DataTable repTbl = ds.Tables["Repeats"];
 
 			if (repTbl == null)
 			{
 				repTbl = ds.Tables.Add("Repeats");
 
-				visionCol = new DataColumn("RepID", System.Type.GetType("System.Int32"));
-				visionCol.AutoIncrement = true;     // turn on AutoIncrement
-				visionCol.AutoIncrementStep = 1;    // increment counter by 1
-				visionCol.AutoIncrementSeed = 1;    // start counter at 1
-				repTbl.Columns.Add(visionCol);
+				newColumn = new DataColumn("RepID", System.Type.GetType("System.Int32"));
+				newColumn.AutoIncrement = true;     // turn on AutoIncrement
+				newColumn.AutoIncrementStep = 1;    // increment counter by 1
+				newColumn.AutoIncrementSeed = 1;    // start counter at 1
+				repTbl.Columns.Add(newColumn);
 
-				visionCol = new DataColumn("RepeatNum", System.Type.GetType("System.Int32"));	repTbl.Columns.Add(visionCol);
-				visionCol = new DataColumn("ElemName", System.Type.GetType("System.String"));	repTbl.Columns.Add(visionCol);
-				visionCol = new DataColumn("Wavelength", System.Type.GetType("System.String"));	repTbl.Columns.Add(visionCol);
-				visionCol = new DataColumn("Results", System.Type.GetType("System.Double"));	repTbl.Columns.Add(visionCol);
-				visionCol = new DataColumn("FailFlag", System.Type.GetType("System.String"));
-				visionCol.AllowDBNull = true;
-				repTbl.Columns.Add(visionCol);
-				visionCol = new DataColumn("ElemID", System.Type.GetType("System.Int32"));		repTbl.Columns.Add(visionCol);
-				visionCol = new DataColumn("REPSLINK", System.Type.GetType("System.String"));	repTbl.Columns.Add(visionCol);
+				newColumn = new DataColumn("RepeatNum", System.Type.GetType("System.Int32"));	repTbl.Columns.Add(newColumn);
+				newColumn = new DataColumn("ElemName", System.Type.GetType("System.String"));	repTbl.Columns.Add(newColumn);
+				newColumn = new DataColumn("Wavelength", System.Type.GetType("System.String"));	repTbl.Columns.Add(newColumn);
+				newColumn = new DataColumn("Results", System.Type.GetType("System.Double"));	repTbl.Columns.Add(newColumn);
+				newColumn = new DataColumn("FailFlag", System.Type.GetType("System.String"));
+				newColumn.AllowDBNull = true;
+				repTbl.Columns.Add(newColumn);
+				newColumn = new DataColumn("ElemID", System.Type.GetType("System.Int32"));		repTbl.Columns.Add(newColumn);
+				newColumn = new DataColumn("REPSLINK", System.Type.GetType("System.String"));	repTbl.Columns.Add(newColumn);
 			}
 
 			return repTbl;
 		}
 		private DataTable CreateRepeatTmpTable(DataSet ds)
 		{
-			DataColumn visionCol;
+			DataColumn newColumn;
 			DataTable repTbl = ds.Tables["RepeatsTmp"];
 
 			if (repTbl == null)
@@ -258,7 +258,7 @@ namespace TSpecDOS.Data
 				//	in the Repeats table. This temp table, is removed at the end of ther query
 				//
 				repTbl = ds.Tables.Add("RepeatsTmp");
-				visionCol = new DataColumn("REPSLINK", System.Type.GetType("System.String"));	repTbl.Columns.Add(visionCol);
+				newColumn = new DataColumn("REPSLINK", System.Type.GetType("System.String"));	repTbl.Columns.Add(newColumn);
 			}
 
 			return repTbl;
@@ -269,11 +269,10 @@ namespace TSpecDOS.Data
 				return;
 
 			DataRow		drow;
-			DataRow		eleRow;
 			DataRow []	tmpRow = null;
 			DataRow []  rptTmpRow = null;
 			DataRelation rptTmpRel = null;
-			SampleBrowserParam TrueSAns = null;
+			SampleBrowserParam browserParam = null;
 
 			//	Column locations of the constituent tables
 			//
@@ -314,7 +313,7 @@ namespace TSpecDOS.Data
 			//	Establish the relationship betweee sample lines, element lines
 			//	and the repeats. These are Microsoft specific relations
 			//
-			TrueSAns = (SampleBrowserParam)mISetupParams;
+			browserParam = (SampleBrowserParam)mISetupParams;
 
 			mIGetRpt = mProviderDB.GetRepeats();
 			if (elemRel != null && mIGetRpt != null && rptTmpRel != null)
@@ -330,9 +329,9 @@ namespace TSpecDOS.Data
 					string linkID	 = (string)drow[splLinkCol];
 					mRptTblTmp.Clear(); // clear each time before getting data
 
-					TrueSAns.ElemLink = linkID;
-					TrueSAns.NumEle   = (int)numElem;
-					TrueSAns.NumRep   = (int)numRep;
+					browserParam.ElemLink = linkID;
+					browserParam.NumEle   = (int)numElem;
+					browserParam.NumRep   = (int)numRep;
 
 					//	Get Repeats for this element & assign back to the parent columns
 					//
@@ -349,9 +348,8 @@ namespace TSpecDOS.Data
 						object	fail;
 						int		repNum;
 
-						foreach (DataRow dChildRow in tmpRow)
+						foreach (DataRow eleRow in tmpRow)
 						{
-							eleRow = dChildRow;
 							eleID = (int)eleRow[elemIDCol];
 							eleName = (string)eleRow[elemNameCol];
 							eleWave = (string)eleRow[waveCol];
@@ -543,7 +541,7 @@ namespace TSpecDOS.Data
 				queryParams				= (SampleBrowserParam) bf.Deserialize(stream);
      
 				if (queryParams != null)
-					mISetupParams	= (ISetupParams)queryParams;
+					mISetupParams	= queryParams;
 				else 
 					throw (new BSTierException("Failed reading Query Parameters"));
 			}
@@ -584,7 +582,7 @@ namespace TSpecDOS.Data
 			mStartSplRow = 0;
 			mRptTblTmp	= null;
 			DataSet dataSet;
-			SampleBrowserParam TrueSAns = null;
+			SampleBrowserParam browserParam = null;
 
 			if (mAcquisitionType == AcquisitionType.ACQUIRE || 
 				mAcquisitionType == AcquisitionType.SIMULATE)
@@ -609,7 +607,7 @@ namespace TSpecDOS.Data
 				mSplTbl	= CreateSampleTable(dataSet);
 				if (mSplTbl != null && mISetupParams != null)
 				{
-					TrueSAns = (SampleBrowserParam)mISetupParams;
+					browserParam = (SampleBrowserParam)mISetupParams;
 					mStartSplRow = mSplTbl.Rows.Count;
 
 					mIGetSample = mProviderDB.GetSample();
@@ -643,7 +641,7 @@ namespace TSpecDOS.Data
 					//	Repeats are conditionally retrieved dependent on the need
 					//  to get these
 					//
-					if (TrueSAns != null && TrueSAns.GetRepeats && mElemTbl != null && mElemTbl.Rows.Count > 0)
+					if (browserParam != null && browserParam.GetRepeats && mElemTbl != null && mElemTbl.Rows.Count > 0)
 					{
 						mRptTbl	= CreateRepeatTable(dataSet);
 
