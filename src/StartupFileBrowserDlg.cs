@@ -126,7 +126,7 @@ namespace TSpecDOS.Data
 			this.btnOK = new System.Windows.Forms.Button();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.listView1 = new System.Windows.Forms.ListView();
-			this.colFolder = new System.Windows.Forms.ColumnHeader();
+			this.colName = new System.Windows.Forms.ColumnHeader();
 			this.colDate = new System.Windows.Forms.ColumnHeader();
 			this.lblDataDir = new System.Windows.Forms.Label();
 			this.btnDirectory = new System.Windows.Forms.Button();
@@ -164,7 +164,7 @@ namespace TSpecDOS.Data
 			this.listView1.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
 				| System.Windows.Forms.AnchorStyles.Left));
 			this.listView1.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-																						this.colFolder,
+																						this.colName,
 																						this.colDate,
 																						this.colSize});
 			this.listView1.GridLines = true;
@@ -181,10 +181,10 @@ namespace TSpecDOS.Data
 			this.listView1.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.listView1_ColumnClick);
 			this.listView1.SelectedIndexChanged += new System.EventHandler(this.listView1_SelectedIndexChanged);
 			// 
-			// colFolder
+			// colName
 			// 
-			this.colFolder.Text = "Sample File";
-			this.colFolder.Width = 193;
+			this.colName.Text = "Sample File";
+			this.colName.Width = 193;
 			// 
 			// colDate
 			// 
@@ -337,7 +337,7 @@ namespace TSpecDOS.Data
 				mAscending = true;
 			}
 			listView1.ListViewItemSorter = 
-				new ListViewDateComparer(e.Column, mAscending);
+				new ListViewColumnComparer(e.Column, mAscending);
 			listView1.Sort();
             mAscending = !mAscending;
 		}
@@ -356,7 +356,7 @@ namespace TSpecDOS.Data
         private Cursor mCursorSearch;
 		private System.Windows.Forms.Button btnOK;
 		private System.Windows.Forms.Button btnCancel;
-		private System.Windows.Forms.ColumnHeader colFolder;
+		private System.Windows.Forms.ColumnHeader colName;
 		private System.Windows.Forms.ColumnHeader colDate;
 		private System.Windows.Forms.ListView listView1;
 		private System.Windows.Forms.Label lblDataDir;
@@ -377,14 +377,14 @@ namespace TSpecDOS.Data
 	/// Compares ListView rows by name text, by the DateTime in Tag, or by size parsed as a number,
 	/// depending on the column.
 	/// </summary>
-	class ListViewDateComparer : System.Collections.IComparer
+	class ListViewColumnComparer : System.Collections.IComparer
 	{
-		public ListViewDateComparer()
+		public ListViewColumnComparer()
 		{
 			mColumn = 0;
 		}
 		
-		public ListViewDateComparer(int column, bool ascending)
+		public ListViewColumnComparer(int column, bool ascending)
 		{
 			mColumn = column;
 			mAscending = ascending;
@@ -402,9 +402,9 @@ namespace TSpecDOS.Data
 			{
 				case 0:
 					string xText =
-						((ListViewItem)x).SubItems[mColumn].Text.ToString();
+						((ListViewItem)x).SubItems[mColumn].Text;
 					string yText =
-						((ListViewItem)y).SubItems[mColumn].Text.ToString();
+						((ListViewItem)y).SubItems[mColumn].Text;
 					if (mAscending)
 					{
 						compareResult = xText.CompareTo(yText);
