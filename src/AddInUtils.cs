@@ -47,7 +47,7 @@ namespace TSpecDOS.Data
 		/// <summary>
 		/// Translates a sample type display name to its stored code; an unknown name is returned unchanged.
 		/// </summary>
-		public static string TranslateSmptyp(string sampleType)
+		public static string TranslateToSampleTypeCode(string sampleType)
 		{
 			return Translate(sampleType, 1, 0);
 		}

@@ -117,16 +117,16 @@ namespace TSpecDOS.Data
 			if (browserParam.SampleTypeList != null && browserParam.SampleTypeList.Count > 0)
 			{
 				sqlText.Append(" AND (");
-				// The stored sample-type text is converted by TranslateSmptyp before being
-				// compared with SMPLTYPE.
-				string sampleType = AddInUtils.TranslateSmptyp(browserParam.SampleTypeList[0].ToString());
+				// The stored sample-type text is converted by TranslateToSampleTypeCode before
+				// being compared with SMPLTYPE.
+				string sampleType = AddInUtils.TranslateToSampleTypeCode(browserParam.SampleTypeList[0].ToString());
 				sqlText.Append("S.SMPLTYPE = ?");
-				filterValues.Add(Convert.ToString(sampleType));
+				filterValues.Add(sampleType);
 				for (int i = 1; i < browserParam.SampleTypeList.Count; i++)
 				{
-					sampleType = AddInUtils.TranslateSmptyp(browserParam.SampleTypeList[i].ToString());
+					sampleType = AddInUtils.TranslateToSampleTypeCode(browserParam.SampleTypeList[i].ToString());
 					sqlText.Append(" OR S.SMPLTYPE = ?");
-					filterValues.Add(Convert.ToString(sampleType));
+					filterValues.Add(sampleType);
 				}
 				sqlText.Append(")");
 			}

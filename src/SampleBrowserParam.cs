@@ -245,13 +245,13 @@ namespace TSpecDOS.Data
         /// <returns>array of sample type names</returns>
         public string[] SampleTypePropList()
         {
-            string[] smptyps = new string[mSampleTypes.Count];
+            string[] sampleTypes = new string[mSampleTypes.Count];
             int counter = 0;
-            foreach (string smptyp in mSampleTypes)
+            foreach (string sampleType in mSampleTypes)
             {
-                smptyps[counter++] = smptyp;
+                sampleTypes[counter++] = sampleType;
             }
-            return smptyps;
+            return sampleTypes;
         }
 
 		/// <summary>
